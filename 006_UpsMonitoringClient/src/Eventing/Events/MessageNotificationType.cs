@@ -1,0 +1,3 @@
+namespace Ups.MonitoringClient.Eventing.Events;
+
+public enum MessageNotificationType { OnBatteryPower, AcPowerRestored, UnableToConnectToUps, RetryCountExceeded, PercentageToShutdownChanged, MinutesToShutdownChanged, RuntimeToEmptyInMinutesChanged, UpsConnectionEstablished, UnableToConnectToMasterServer, ConnectedToMasterServer, NoHeartbeatDetectedFromMaster, ScheduledShutdownTriggered, Monitoring, NoSnmpUpsDiscovered }
