@@ -4,7 +4,6 @@ using Lextm.SharpSnmpLib;
 using Lextm.SharpSnmpLib.Messaging;
 
 using Microsoft.Extensions.Caching.Memory;
-using Lorlara.PowerAssist.CommonLib.Enums;
 using Lorlara.PowerAssist.CommonLib.Security;
 using Lorlara.PowerAssist.Configuration;
 using Lorlara.PowerAssist.Configuration.Data;
@@ -530,7 +529,7 @@ namespace Lorlara.PowerAssist.SnmpProcessor
         /// </summary>
         private void SetValue(UpsDeviceInformation deviceInfo, Variable snmpData)
         {
-            IOidParsing parser;
+            IUpsSnmpValueParser parser;
             bool isDevice = true;
 
             // The lookup may group several properties under one identifier. Only the first one is

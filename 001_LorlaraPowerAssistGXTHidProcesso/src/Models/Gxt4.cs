@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Lorlara.PowerAssist.Contracts.Constants;
 using Lorlara.PowerAssist.Contracts.Data;
 using HidSharp;
 using Lorlara.PowerAssist.CommonLib.Extensions;

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using HidSharp;
 using Lorlara.PowerAssist.CommonLib.Extensions;
-using Lorlara.PowerAssist.Contracts.Constants;
 using Lorlara.PowerAssist.Contracts.Data;
 using Lorlara.PowerAssist.HidProcessor.Processor;
 

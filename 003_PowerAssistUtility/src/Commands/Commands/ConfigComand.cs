@@ -2,7 +2,6 @@ using System.Diagnostics.CodeAnalysis;
 using Lorlara.PowerAssist.CommonLib.Security;
 using Lorlara.PowerAssist.Configuration;
 using Lorlara.PowerAssist.Configuration.Data;
-using Lorlara.PowerAssist.Data.Configuration;
 using PowerAssistUtility.Commands.Settings;
 using PowerAssistUtility.Data;
 using Spectre.Console;
@@ -176,11 +175,11 @@ internal sealed class ConfigComand : CommandBase<ConfigSettings>
                                 V1V2Connection = new SnmpV1V2ConnectionConfigItem(),
                                 V3Connection = new SnmpV3ConnectionConfigItem
                                 {
-                                    AuthenticationType = s.V3Connection.AuthenticationType,
-                                    PrivacyType = s.V3Connection.PrivacyType
+                                    AuthenticationType = (SnmpV3ConnectionConfigItem.Snmpv3AuthenticationTypes)s.V3Connection.AuthenticationType,
+                                    PrivacyType = (SnmpV3ConnectionConfigItem.Snmpv3PrivacyTypes)s.V3Connection.PrivacyType
                                 },
                                 Port = s.Port,
-                                SnmpVersion = s.Version
+                                SnmpVersion = (SnmpUpsConfigItem.SnmpVersionTypes)s.Version
                             })
                             .ToList();
 
@@ -392,12 +391,12 @@ internal sealed class ConfigComand : CommandBase<ConfigSettings>
                 },
                 V3Connection = new SnmpV3ConnectionConfigurationItem
                 {
-                    PrivacyType = s.V3Connection.PrivacyType,
-                    AuthenticationType = s.V3Connection.AuthenticationType
+                    PrivacyType = (SnmpV3ConnectionConfigurationItem.PrivacyTypes)s.V3Connection.PrivacyType,
+                    AuthenticationType = (SnmpV3ConnectionConfigurationItem.AuthenticationTypes)s.V3Connection.AuthenticationType
                 },
                 HostName = s.HostName,
                 Port = s.Port,
-                Version = s.SnmpVersion
+                Version = (SnmpConnectionConfigurationItem.SnmpVersionTypes)s.SnmpVersion
             }));
 
         var serializerBuilder = new SerializerBuilder()

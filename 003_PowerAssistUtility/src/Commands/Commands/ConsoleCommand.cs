@@ -4,6 +4,7 @@ using PowerAssistUtility.Commands.Settings;
 using PowerAssistUtility.Data;
 using Spectre.Console;
 using Spectre.Console.Cli;
+using Spectre.Console.Json;
 using System.Text.Json;
 
 namespace PowerAssistUtility.Commands.Commands;

@@ -3,7 +3,6 @@ using System.Reflection;
 using System.Text;
 using System.Text.Json;
 using MQTTnet;
-using MQTTnet.Client;
 using MQTTnet.Extensions.ManagedClient;
 using MQTTnet.Formatter;
 using MQTTnet.Packets;
@@ -19,7 +18,7 @@ public class PowerAssistEventClient : IDisposable
     private readonly string _eventServiceIp;
     private readonly int _eventServicePort;
     private readonly bool _isDongle;
-    private MqttFactory _mqttFactory;
+    private MqttClientFactory _mqttFactory;
     private IManagedMqttClient _mqttClient;
 
     public event EventHandler<CancelShutdownNotify>? CancelShutdownNotifyReceived;
@@ -49,7 +48,7 @@ public class PowerAssistEventClient : IDisposable
 
     private async Task Connect()
     {
-        _mqttFactory = new MqttFactory();
+        _mqttFactory = new MqttClientFactory();
         _mqttClient = _mqttFactory.CreateManagedMqttClient();
 
         MqttClientOptions mqttClientOptions;
@@ -174,7 +173,7 @@ public class PowerAssistEventClient : IDisposable
             if (e.ApplicationMessage == null)
                 return Task.CompletedTask;
 
-            payload = Encoding.UTF8.GetString(e.ApplicationMessage.PayloadSegment);
+            payload = Encoding.UTF8.GetString(e.ApplicationMessage.Payload);
             if (string.IsNullOrWhiteSpace(payload))
                     payload = "{ }";
 
