@@ -10,4 +10,4 @@ if [ ${#need[@]} -gt 0 ]; then
   apt-get update -qq
   DEBIAN_FRONTEND=noninteractive apt-get install -y -qq "${need[@]}" >/dev/null
 fi
-dotnet test PowerAssist.sln
+dotnet test PowerAssist.slnx
