@@ -15,6 +15,6 @@ public class CommandSettingsTests
     {
         var (_, output) = Utility.Run(args);
 
-        Assert.Contains(error, output.ReplaceLineEndings(" ").Replace("  ", " "));
+        Assert.Contains(error, output);
     }
 }

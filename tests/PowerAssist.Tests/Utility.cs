@@ -1,4 +1,5 @@
 using System.Diagnostics;
+using System.Text.RegularExpressions;
 
 namespace PowerAssist.Tests;
 
@@ -7,6 +8,10 @@ namespace PowerAssist.Tests;
 /// </summary>
 internal static class Utility
 {
+    /// <summary>
+    /// The output comes back without colours, its lines joined by spaces, since the console wraps
+    /// long lines.
+    /// </summary>
     public static (int exitCode, string output) Run(params string[] args)
     {
         var start = new ProcessStartInfo("dotnet")
@@ -21,13 +26,12 @@ internal static class Utility
         {
             start.ArgumentList.Add(arg);
         }
-        start.Environment["NO_COLOR"] = "1";
-        start.Environment["COLUMNS"] = "500";
 
         using var process = Process.Start(start)!;
         var error = process.StandardError.ReadToEndAsync();
         var output = process.StandardOutput.ReadToEnd();
         process.WaitForExit();
-        return (process.ExitCode, output + error.Result);
+        var text = Regex.Replace(output + error.Result, @"\x1b\[[0-9;?]*[A-Za-z]", string.Empty);
+        return (process.ExitCode, text.ReplaceLineEndings(" "));
     }
 }

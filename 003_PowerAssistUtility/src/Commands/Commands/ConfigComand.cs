@@ -208,20 +208,20 @@ internal sealed class ConfigComand : CommandBase<ConfigSettings>
                         configClient.Configuration.ServerConnection.SnmpConnection.SnmpUpses[0].V3Connection.UserName =
                             UpsRsa.Encrypt(settings.SnmpUserName!);
 
-                        // The second UPS reuses the same V3 user name and secrets as the first.
+                        // The second UPS takes its own V3 user name and secrets.
                         if (configClient.Configuration.ServerConnection.SnmpConnection.SnmpUpses.Count > 1)
                         {
                             configClient.Configuration.ServerConnection.SnmpConnection.SnmpUpses[1].V3Connection
                                     .AuthenticationSecret =
-                                UpsRsa.Encrypt(settings.AuthenticationSecret!);
+                                UpsRsa.Encrypt(settings.AuthenticationSecret2!);
 
                             configClient.Configuration.ServerConnection.SnmpConnection.SnmpUpses[1].V3Connection
                                     .PrivacySecret =
-                                UpsRsa.Encrypt(settings.PrivacySecret!);
+                                UpsRsa.Encrypt(settings.PrivacySecret2!);
 
                             configClient.Configuration.ServerConnection.SnmpConnection.SnmpUpses[1].V3Connection
                                     .UserName =
-                                UpsRsa.Encrypt(settings.SnmpUserName!);
+                                UpsRsa.Encrypt(settings.SnmpUserName2!);
                         }
                     }
 
