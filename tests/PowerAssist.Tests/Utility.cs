@@ -12,7 +12,12 @@ internal static class Utility
     /// The output comes back without colours, its lines joined by spaces, since the console wraps
     /// long lines.
     /// </summary>
-    public static (int exitCode, string output) Run(params string[] args)
+    public static (int exitCode, string output) Run(params string[] args) => Run(null, args);
+
+    /// <summary>
+    /// With <paramref name="stopAfter"/> the program is stopped then, for commands that repeat.
+    /// </summary>
+    public static (int exitCode, string output) Run(TimeSpan? stopAfter, params string[] args)
     {
         var start = new ProcessStartInfo("dotnet")
         {
@@ -29,8 +34,13 @@ internal static class Utility
 
         using var process = Process.Start(start)!;
         var error = process.StandardError.ReadToEndAsync();
-        var output = process.StandardOutput.ReadToEnd();
+        var outputTask = process.StandardOutput.ReadToEndAsync();
+        if (!process.WaitForExit(stopAfter ?? Timeout.InfiniteTimeSpan))
+        {
+            process.Kill(true);
+        }
         process.WaitForExit();
+        var output = outputTask.Result;
         var text = Regex.Replace(output + error.Result, @"\x1b\[[0-9;?]*[A-Za-z]", string.Empty);
         return (process.ExitCode, text.ReplaceLineEndings(" "));
     }

@@ -1,0 +1,25 @@
+// Example host of the PowerAssist libraries and plug-ins: each verb does what the PowerAssist
+// service or app would do with one part.
+//   dotnet run --project examples/PowerAssistExample -- <verb> [arguments]
+using System.Text.Json;
+using PowerAssistExample;
+
+var json = new JsonSerializerOptions { WriteIndented = true };
+void Print(string title, object? value) => Console.WriteLine($"{title}: {JsonSerializer.Serialize(value, json)}");
+
+switch (args.FirstOrDefault())
+{
+    case "monitoring":
+        await RestExamples.Monitoring(args.ElementAtOrDefault(1) ?? "localhost", int.Parse(args.ElementAtOrDefault(2) ?? "8210"), Print);
+        break;
+    case "wireless":
+        await RestExamples.Wireless(args.ElementAtOrDefault(1) ?? "localhost", Print);
+        break;
+    default:
+        Console.WriteLine("""
+            Verbs:
+              monitoring [host] [port]     calls of MonitoringServerClient (default localhost 8210)
+              wireless [host[:port]]       calls of WirelessServerClient (default localhost, port 443)
+            """);
+        break;
+}
