@@ -15,11 +15,15 @@ switch (args.FirstOrDefault())
     case "wireless":
         await RestExamples.Wireless(args.ElementAtOrDefault(1) ?? "localhost", Print);
         break;
+    case "hid":
+        HidExample.Run(args.ElementAtOrDefault(1) ?? "examples/PowerAssistExample/hid/gxt4.json", Print);
+        break;
     default:
         Console.WriteLine("""
             Verbs:
               monitoring [host] [port]     calls of MonitoringServerClient (default localhost 8210)
               wireless [host[:port]]       calls of WirelessServerClient (default localhost, port 443)
+              hid [reports.json]           the HID plug-ins refine a stand-in device's data
             """);
         break;
 }
