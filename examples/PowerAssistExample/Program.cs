@@ -18,12 +18,18 @@ switch (args.FirstOrDefault())
     case "hid":
         HidExample.Run(args.ElementAtOrDefault(1) ?? "examples/PowerAssistExample/hid/gxt4.json", Print);
         break;
+    case "snmp":
+        SnmpExample.Run(args[1..], Print);
+        break;
     default:
         Console.WriteLine("""
             Verbs:
               monitoring [host] [port]     calls of MonitoringServerClient (default localhost 8210)
               wireless [host[:port]]       calls of WirelessServerClient (default localhost, port 443)
               hid [reports.json]           the HID plug-ins refine a stand-in device's data
+              snmp poll|test <host> <port> v1 <community>
+              snmp poll|test <host> <port> v3 <user> <authType> <authSecret> <privType> <privSecret>
+              snmp discover <first address> <last address> <port> v1 <community>
             """);
         break;
 }
