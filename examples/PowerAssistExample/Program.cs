@@ -21,6 +21,9 @@ switch (args.FirstOrDefault())
     case "snmp":
         SnmpExample.Run(args[1..], Print);
         break;
+    case "events":
+        await EventsExample.Run(args.ElementAtOrDefault(1) ?? "127.0.0.1", int.Parse(args.ElementAtOrDefault(2) ?? "8211"), int.Parse(args.ElementAtOrDefault(3) ?? "10"), Print);
+        break;
     default:
         Console.WriteLine("""
             Verbs:
@@ -30,6 +33,7 @@ switch (args.FirstOrDefault())
               snmp poll|test <host> <port> v1 <community>
               snmp poll|test <host> <port> v3 <user> <authType> <authSecret> <privType> <privSecret>
               snmp discover <first address> <last address> <port> v1 <community>
+              events [host] [port] [seconds]  publish a notification, print the events received (default 127.0.0.1 8211 10)
             """);
         break;
 }
