@@ -24,6 +24,9 @@ switch (args.FirstOrDefault())
     case "events":
         await EventsExample.Run(args.ElementAtOrDefault(1) ?? "127.0.0.1", int.Parse(args.ElementAtOrDefault(2) ?? "8211"), int.Parse(args.ElementAtOrDefault(3) ?? "10"), Print);
         break;
+    case "db":
+        DatabaseExample.Run(args.ElementAtOrDefault(1) ?? "powerassist.db", Print);
+        break;
     default:
         Console.WriteLine("""
             Verbs:
@@ -33,6 +36,7 @@ switch (args.FirstOrDefault())
               snmp poll|test <host> <port> v1 <community>
               snmp poll|test <host> <port> v3 <user> <authType> <authSecret> <privType> <privSecret>
               snmp discover <first address> <last address> <port> v1 <community>
+              db [file]                    the PowerAssist database on SQLite (default powerassist.db)
               events [host] [port] [seconds]  publish a notification, print the events received (default 127.0.0.1 8211 10)
             """);
         break;
