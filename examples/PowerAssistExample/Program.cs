@@ -27,6 +27,9 @@ switch (args.FirstOrDefault())
     case "db":
         DatabaseExample.Run(args.ElementAtOrDefault(1) ?? "powerassist.db", Print);
         break;
+    case "ssdp":
+        await SsdpExample.Run(Print);
+        break;
     default:
         Console.WriteLine("""
             Verbs:
@@ -37,6 +40,7 @@ switch (args.FirstOrDefault())
               snmp poll|test <host> <port> v3 <user> <authType> <authSecret> <privType> <privSecret>
               snmp discover <first address> <last address> <port> v1 <community>
               db [file]                    the PowerAssist database on SQLite (default powerassist.db)
+              ssdp                         SSDP search for the dongles (only inside stubs/SsdpResponder/netns-run.sh)
               events [host] [port] [seconds]  publish a notification, print the events received (default 127.0.0.1 8211 10)
             """);
         break;
