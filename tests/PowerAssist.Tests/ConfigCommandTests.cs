@@ -50,6 +50,11 @@ public class ConfigCommandTests
         "--username1", "user1", "--username2", "user2"
     };
 
+    /// <summary>
+    /// The key pair is made here first, so the utility and these tests share it.
+    /// </summary>
+    public ConfigCommandTests() => UpsRsa.Encrypt("key pair");
+
     private static string Import(string yaml, params string[] secrets)
     {
         var file = Path.GetTempFileName();
