@@ -1,3 +1,4 @@
+// Stand-in for the PowerAssist monitoring server and the Wi-Fi dongle: the HTTPS file server itself.
 using System.Net;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
