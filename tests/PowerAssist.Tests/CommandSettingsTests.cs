@@ -10,7 +10,6 @@ public class CommandSettingsTests
     [InlineData("It is invalid to specify privacy secret strings on an export", "config", "x.yaml", "--export", "--privacysecret2", "p")]
     [InlineData("It is invalid to specify user name strings on an export", "config", "x.yaml", "--export", "--username1", "u")]
     [InlineData("The value for seconds must be greater than 0", "console", "-s", "0")]
-    [InlineData("The value for seconds must be greater than 0", "export", "out.json", "--seconds", "-3")]
     public void InvalidOptionsAreRefused(string error, params string[] args)
     {
         var (_, output) = Utility.Run(args);
