@@ -3,9 +3,9 @@
 set -euo pipefail
 cd "$(dirname "$0")"
 need=()
-for pkg in snmp snmpd iproute2; do
-  dpkg -s "$pkg" >/dev/null 2>&1 || need+=("$pkg")
-done
+command -v snmpget >/dev/null || need+=(snmp)
+[ -x /usr/sbin/snmpd ] || need+=(snmpd)
+command -v ip >/dev/null || need+=(iproute2)
 if [ ${#need[@]} -gt 0 ]; then
   apt-get update -qq
   DEBIAN_FRONTEND=noninteractive apt-get install -y -qq "${need[@]}" >/dev/null

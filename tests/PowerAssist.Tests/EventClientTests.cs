@@ -25,9 +25,16 @@ public class EventClientTests : IClassFixture<Broker>
         var received = new TaskCompletionSource<T>(TaskCreationOptions.RunContinuationsAsynchronously);
         subscribe((_, e) => received.TrySetResult(e));
         await listener.SubscribeToAllEvents();
-        await Task.Delay(500);
-        await send();
-        return await received.Task.WaitAsync(Wait);
+
+        // The listener subscribes once it is connected, so the event is sent until it arrives.
+        using var timeout = new CancellationTokenSource(Wait);
+        while (!received.Task.IsCompleted)
+        {
+            timeout.Token.ThrowIfCancellationRequested();
+            await send();
+            await Task.WhenAny(received.Task, Task.Delay(500));
+        }
+        return received.Task.Result;
     }
 
     [Fact]

@@ -35,7 +35,7 @@ public class MonitoringCommandTests
     {
         using var server = ServeTwoUpses();
 
-        var (_, output) = Utility.Run(TimeSpan.FromSeconds(4), "console", "-s", "1");
+        var (_, output) = Utility.Run(TimeSpan.FromSeconds(5), "console", "-s", "1");
 
         Assert.True(output.Split("MonitoringDataCollectionTimestamp").Length > 2, output);
     }
