@@ -16,7 +16,7 @@ public class SsdpTests
         var ready = Path.GetTempFileName();
         var responder = responderTarget == null
             ? string.Empty
-            : $"dotnet '{bin}SsdpResponder.dll' 10.201.0.2 '{responderTarget}' > '{ready}' & until grep -q responder '{ready}'; do sleep 0.1; done; ";
+            : $"dotnet '{bin}SsdpResponder.dll' 10.201.0.2 '{responderTarget}' > '{ready}' & for i in $(seq 100); do grep -q responder '{ready}' && break; sleep 0.1; done; ";
         var start = new ProcessStartInfo("bash") { RedirectStandardOutput = true, RedirectStandardError = true };
         foreach (var argument in new[] { Path.Combine(SnmpAgent.RepositoryRoot, "stubs/SsdpResponder/netns-run.sh"), "bash", "-c", $"{responder}dotnet '{bin}PowerAssistExample.dll' ssdp" })
         {
