@@ -18,13 +18,11 @@ public sealed class ReflectionType
 {
     public ReflectionType(Type type)
     {
-        Type = type;
         Properties = type.GetProperties(BindingFlags.Public | BindingFlags.Instance)
             .Select(p => new ReflectionProperty(p))
             .ToList();
     }
 
-    public Type Type { get; }
     public IReadOnlyList<ReflectionProperty> Properties { get; }
 }
 
@@ -38,7 +36,6 @@ public sealed class ReflectionProperty
         Attributes = property.GetCustomAttributes(true).Cast<Attribute>().ToList();
     }
 
-    public string Name => _property.Name;
     public Type PropertyType => _property.PropertyType;
     public IReadOnlyList<Attribute> Attributes { get; }
 

@@ -21,18 +21,11 @@ public sealed class ManagedMqttClientOptionsBuilder
         return this;
     }
 
-    public ManagedMqttClientOptionsBuilder WithAutoReconnectDelay(TimeSpan delay)
-    {
-        _options.AutoReconnectDelay = delay;
-        return this;
-    }
-
     public ManagedMqttClientOptions Build() => _options;
 }
 
 public sealed class ManagedMqttApplicationMessage
 {
-    public Guid Id { get; set; } = Guid.NewGuid();
     public MqttApplicationMessage ApplicationMessage { get; set; } = null!;
 }
 
@@ -49,9 +42,8 @@ public sealed class ManagedMqttApplicationMessageBuilder
     public ManagedMqttApplicationMessage Build() => new() { ApplicationMessage = _message ?? throw new InvalidOperationException("No application message set") };
 }
 
-public sealed class ConnectingFailedEventArgs(MqttClientConnectResult? connectResult, Exception exception) : EventArgs
+public sealed class ConnectingFailedEventArgs(Exception exception) : EventArgs
 {
-    public MqttClientConnectResult? ConnectResult { get; } = connectResult;
     public Exception Exception { get; } = exception;
 }
 
@@ -61,7 +53,6 @@ public interface IManagedMqttClient : IDisposable
     event Func<MqttClientConnectedEventArgs, Task>? ConnectedAsync;
     event Func<ConnectingFailedEventArgs, Task>? ConnectingFailedAsync;
 
-    bool IsConnected { get; }
     Task StartAsync(ManagedMqttClientOptions options);
     Task SubscribeAsync(string topic);
     Task UnsubscribeAsync(string topic);
@@ -94,8 +85,6 @@ public sealed class ManagedMqttClient : IManagedMqttClient
     public event Func<MqttApplicationMessageReceivedEventArgs, Task>? ApplicationMessageReceivedAsync;
     public event Func<MqttClientConnectedEventArgs, Task>? ConnectedAsync;
     public event Func<ConnectingFailedEventArgs, Task>? ConnectingFailedAsync;
-
-    public bool IsConnected => _client.IsConnected;
 
     public Task StartAsync(ManagedMqttClientOptions options)
     {
@@ -144,7 +133,7 @@ public sealed class ManagedMqttClient : IManagedMqttClient
                     }
                     catch (Exception e) when (!token.IsCancellationRequested)
                     {
-                        await (ConnectingFailedAsync?.Invoke(new ConnectingFailedEventArgs(null, e)) ?? Task.CompletedTask);
+                        await (ConnectingFailedAsync?.Invoke(new ConnectingFailedEventArgs(e)) ?? Task.CompletedTask);
                         await Task.Delay(_options!.AutoReconnectDelay, token);
                         continue;
                     }

@@ -9,8 +9,6 @@ namespace Rssdp;
 public sealed class DiscoveredSsdpDevice
 {
     public Uri? DescriptionLocation { get; set; }
-    public string? NotificationType { get; set; }
-    public string? Usn { get; set; }
 }
 
 public sealed class SsdpDeviceLocator : IDisposable
@@ -54,12 +52,9 @@ public sealed class SsdpDeviceLocator : IDisposable
                 continue;
             }
             headers.TryGetValue("LOCATION", out var location);
-            headers.TryGetValue("USN", out var usn);
             devices.Add(new DiscoveredSsdpDevice
             {
-                DescriptionLocation = Uri.TryCreate(location, UriKind.Absolute, out var uri) ? uri : null,
-                NotificationType = target,
-                Usn = usn
+                DescriptionLocation = Uri.TryCreate(location, UriKind.Absolute, out var uri) ? uri : null
             });
         }
         return devices;
