@@ -13,7 +13,7 @@ namespace PowerAssistServer;
 /// </summary>
 public static class StandInServer
 {
-    public static WebApplication Build(int port, string dataFolder, bool dongle = false)
+    public static WebApplication Build(int port, string dataFolder, bool dongle = false, Action<HttpRequest>? onRequest = null)
     {
         var root = Path.GetFullPath(dataFolder);
         var builder = WebApplication.CreateSlimBuilder();
@@ -24,6 +24,7 @@ public static class StandInServer
         var app = builder.Build();
         app.Run(async context =>
         {
+            onRequest?.Invoke(context.Request);
             var file = Path.GetFullPath(Path.Combine(root, context.Request.Path.Value!.Trim('/') + ".json"));
             if (!file.StartsWith(root + Path.DirectorySeparatorChar))
             {

@@ -1,3 +1,5 @@
+using System.Globalization;
+using System.Web;
 using Lorlara.PowerAssist.Configuration.Data;
 using Lorlara.PowerAssist.Contracts.Data.Wifi.v1.Request;
 using Ups.MonitoringClient.Monitoring;
@@ -28,6 +30,26 @@ public class RestClientTests
     }
 
     [Fact]
+    public async Task MonitoringClientSendsTheDateRangeTheSameInAnyCulture()
+    {
+        using var server = new StandIn(18212);
+        using var client = new MonitoringServerClient("localhost", 18212, 5);
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try
+        {
+            await client.DataLogAsync("ups-a", new DateTime(2026, 12, 14, 8, 30, 0), null);
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
+
+        var beginDate = HttpUtility.ParseQueryString(server.Queries.Single()!)["beginDate"];
+        Assert.Equal(new DateTime(2026, 12, 14, 8, 30, 0), DateTime.Parse(beginDate!, CultureInfo.InvariantCulture));
+    }
+
+    [Fact]
     public async Task MonitoringClientWithoutAServerReportsTheFailure()
     {
         using var client = new MonitoringServerClient("localhost", 18211, 2);
@@ -49,12 +71,17 @@ public class RestClientTests
 
         var ups = await client.UpsDeviceInformationAsync();
         var name = await client.GetUpsName();
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("fi-FI");
         var events = await client.EventLogAsync(DateTime.UtcNow.AddHours(-1));
+        CultureInfo.CurrentCulture = culture;
 
         Assert.Equal("PST5-1000", ups.Data.ModelNumber);
         Assert.Equal(230, ups.Data.Status.OutputVoltages.Voltages.Single());
         Assert.Equal("Rack 4", name.Data.Name);
         Assert.Single(events.Data);
+        var endDate = HttpUtility.ParseQueryString(server.Queries.Last(q => q!.Contains("endDate"))!)["endDate"];
+        DateTime.ParseExact(endDate!, "yyyy-MM-ddTHH:mm:ss.0000000", CultureInfo.InvariantCulture);
         await Assert.ThrowsAsync<ArgumentException>(() => client.SetUpsName(new SetUpsNameRequest { Name = " " }));
         Assert.True((await client.SetUpsName(new SetUpsNameRequest { Name = "Rack 5" })).Succeeded);
         Assert.Equal("Rack 5", (await client.GetUpsName()).Data.Name);

@@ -13,11 +13,16 @@ internal sealed class StandIn : IDisposable
     public StandIn(int port, bool dongle = false)
     {
         DataFolder = Directory.CreateTempSubdirectory("standin").FullName;
-        _app = StandInServer.Build(port, DataFolder, dongle);
+        _app = StandInServer.Build(port, DataFolder, dongle, request => Queries.Add(request.QueryString.Value));
         _app.StartAsync().Wait();
     }
 
     public string DataFolder { get; }
+
+    /// <summary>
+    /// The query string of each request, in the order they came.
+    /// </summary>
+    public List<string?> Queries { get; } = new();
 
     public void Serve(string resource, string json)
     {

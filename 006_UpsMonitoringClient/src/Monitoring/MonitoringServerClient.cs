@@ -2,6 +2,7 @@ using Lorlara.PowerAssist.Contracts.Data;
 using Lorlara.PowerAssist.Contracts.Data.Enums;
 using Lorlara.PowerAssist.Contracts.Data.Error;
 using Lorlara.PowerAssist.Contracts.Data.Logs;
+using System.Globalization;
 using System.Text.Json;
 using Lorlara.PowerAssist.Contracts.Data.QrCode;
 using Lorlara.PowerAssist.Contracts.Data.Requests;
@@ -65,8 +66,8 @@ public class MonitoringServerClient : IDisposable
     {
         var parameters = new ParametersCollection();
         parameters.AddParameter(new QueryParameter("upsUniqueIdentifier", upsUniqueIdentifier, true));
-        parameters.AddParameter(new QueryParameter("beginDate", beginDate?.ToString(), true));
-        parameters.AddParameter(new QueryParameter("endDate", endDate?.ToString(), true));
+        parameters.AddParameter(new QueryParameter("beginDate", beginDate?.ToString(CultureInfo.InvariantCulture), true));
+        parameters.AddParameter(new QueryParameter("endDate", endDate?.ToString(CultureInfo.InvariantCulture), true));
 
         return await CallMonitoringServiceAsync<List<DataLogItem>>("api/PowerAssist/DataLog", parameters: parameters);
     }
@@ -78,8 +79,8 @@ public class MonitoringServerClient : IDisposable
     {
         var parameters = new ParametersCollection();
         parameters.AddParameter(new QueryParameter("upsUniqueIdentifier", upsUniqueIdentifier, true));
-        parameters.AddParameter(new QueryParameter("beginDate", beginDate?.ToString(), true));
-        parameters.AddParameter(new QueryParameter("endDate", endDate?.ToString(), true));
+        parameters.AddParameter(new QueryParameter("beginDate", beginDate?.ToString(CultureInfo.InvariantCulture), true));
+        parameters.AddParameter(new QueryParameter("endDate", endDate?.ToString(CultureInfo.InvariantCulture), true));
 
         return await CallMonitoringServiceAsync<string>("api/PowerAssist/DataLogCsv", parameters: parameters);
     }
@@ -91,8 +92,8 @@ public class MonitoringServerClient : IDisposable
     {
         var parameters = new ParametersCollection();
         parameters.AddParameter(new QueryParameter("upsUniqueIdentifier", upsUniqueIdentifier, true));
-        parameters.AddParameter(new QueryParameter("beginDate", beginDate?.ToString(), true));
-        parameters.AddParameter(new QueryParameter("endDate", endDate?.ToString(), true));
+        parameters.AddParameter(new QueryParameter("beginDate", beginDate?.ToString(CultureInfo.InvariantCulture), true));
+        parameters.AddParameter(new QueryParameter("endDate", endDate?.ToString(CultureInfo.InvariantCulture), true));
 
         return await CallMonitoringServiceAsync<List<EventLogItem>>("api/PowerAssist/EventLog", parameters: parameters);
     }
@@ -104,8 +105,8 @@ public class MonitoringServerClient : IDisposable
     {
         var parameters = new ParametersCollection();
         parameters.AddParameter(new QueryParameter("upsUniqueIdentifier", upsUniqueIdentifier, true));
-        parameters.AddParameter(new QueryParameter("beginDate", beginDate?.ToString(), true));
-        parameters.AddParameter(new QueryParameter("endDate", endDate?.ToString(), true));
+        parameters.AddParameter(new QueryParameter("beginDate", beginDate?.ToString(CultureInfo.InvariantCulture), true));
+        parameters.AddParameter(new QueryParameter("endDate", endDate?.ToString(CultureInfo.InvariantCulture), true));
 
         return await CallMonitoringServiceAsync<string>("api/PowerAssist/EventLogCsv", parameters: parameters);
     }
@@ -121,8 +122,8 @@ public class MonitoringServerClient : IDisposable
         parameters.AddParameter(new QueryParameter("upsUniqueIdentifier", upsUniqueIdentifier, true));
         parameters.AddParameter(new QueryParameter("readingTypeId", readingTypeId.ToString(), true));
         parameters.AddParameter(new QueryParameter("phaseIndex", phaseIndex?.ToString(), true));
-        parameters.AddParameter(new QueryParameter("beginDate", beginDate?.ToString(), true));
-        parameters.AddParameter(new QueryParameter("endDate", endDate?.ToString(), true));
+        parameters.AddParameter(new QueryParameter("beginDate", beginDate?.ToString(CultureInfo.InvariantCulture), true));
+        parameters.AddParameter(new QueryParameter("endDate", endDate?.ToString(CultureInfo.InvariantCulture), true));
 
         return await CallMonitoringServiceAsync<List<DataLogItem>>("api/PowerAssist/Trend", parameters: parameters);
     }
@@ -184,7 +185,7 @@ public class MonitoringServerClient : IDisposable
                 Timeout = TimeSpan.FromSeconds(_overrideTimeoutSeconds),
             };
 
-            _restClient = new RestClient(options, false);
+            _restClient = new RestClient(options, true);
 
             return _restClient;
         }

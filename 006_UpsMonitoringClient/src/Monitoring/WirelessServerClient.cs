@@ -11,6 +11,7 @@ using Lorlara::Lorlara.PowerAssist.Contracts.Data.Responses;
 using Lorlara::Lorlara.PowerAssist.Contracts.Data.Ups;
 using Lorlara::Lorlara.PowerAssist.Contracts.Data.Logs;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Threading;
 using System.Threading.Tasks;
 
@@ -132,16 +133,16 @@ public class WirelessServerClient : IDisposable
     {
         var p = new ParametersCollection();
         p.AddParameter(new QueryParameter("readingTypeId", readingTypeId.ToString()));
-        p.AddParameter(new QueryParameter("beginDate", beginDate?.ToString("yyyy-MM-ddTHH:mm:ss.0000000")));
-        p.AddParameter(new QueryParameter("endDate", endDate?.ToString("yyyy-MM-ddTHH:mm:ss.0000000")));
+        p.AddParameter(new QueryParameter("beginDate", beginDate?.ToString("yyyy-MM-ddTHH:mm:ss.0000000", CultureInfo.InvariantCulture)));
+        p.AddParameter(new QueryParameter("endDate", endDate?.ToString("yyyy-MM-ddTHH:mm:ss.0000000", CultureInfo.InvariantCulture)));
         return await CallWirelessServiceAsync<List<DataLogItem>>(Resource_LogTrend, p);
     }
 
     public async Task<MonitoringClientResponse<List<EventLogItem>>> EventLogAsync(DateTime beginDateUtc)
     {
         var p = new ParametersCollection();
-        p.AddParameter(new QueryParameter("beginDate", beginDateUtc.Date.ToString("yyyy-MM-ddTHH:mm:ss.0000000")));
-        p.AddParameter(new QueryParameter("endDate", DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ss.0000000")));
+        p.AddParameter(new QueryParameter("beginDate", beginDateUtc.Date.ToString("yyyy-MM-ddTHH:mm:ss.0000000", CultureInfo.InvariantCulture)));
+        p.AddParameter(new QueryParameter("endDate", DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ss.0000000", CultureInfo.InvariantCulture)));
 
         var retval = new List<EventLogItem>();
         var result = await CallWirelessServiceAsync<List<EventLogItem>>(Resource_LogEvent, p);
@@ -182,7 +183,7 @@ public class WirelessServerClient : IDisposable
             };
             httpClient.Timeout = TimeSpan.FromSeconds(_overrideTimeoutSeconds);
             httpClient.DefaultRequestHeaders.ConnectionClose = false;
-            _restClient = new RestClient(httpClient);
+            _restClient = new RestClient(httpClient, true);
             return _restClient;
         }
     }
@@ -315,7 +316,7 @@ public class WirelessServerClient : IDisposable
                 var elapsedMs = (DateTime.Now - startTime).TotalMilliseconds;
                 var content2 = await response.Content.ReadAsStringAsync();
                 MessageLogger?.Invoke($"REST call to {this._baseAddress}{resource} : IsSuccessful={response.IsSuccessStatusCode} ({response.StatusCode}), elapsed MS={elapsedMs:N0}");
-                return new MonitoringClientResponse<bool>(response.IsSuccessStatusCode, new PowerAssistError((int)response.StatusCode, content2, $"Failed to call {resource}"), response.IsSuccessStatusCode);
+                return new MonitoringClientResponse<bool>(response.IsSuccessStatusCode, response.IsSuccessStatusCode ? null : new PowerAssistError((int)response.StatusCode, content2, $"Failed to call {resource}"), response.IsSuccessStatusCode);
             }
             finally
             {

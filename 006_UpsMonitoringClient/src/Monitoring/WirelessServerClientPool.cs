@@ -14,7 +14,6 @@ public static class WirelessServerClientPool
         }
 
         var newClient = new WirelessServerClient(ipAddress);
-        clients.TryAdd(ipAddress, newClient);
-        return newClient;
+        return clients.GetOrAdd(ipAddress, newClient);
     }
 }

@@ -234,7 +234,7 @@ public class PowerAssistEventClient : IDisposable
 
             try
             {
-                var type = Type.GetType(typeName);
+                var type = GetSupportedEventType(typeName);
                 if (type != null)
                     return type;
             }
@@ -252,7 +252,7 @@ public class PowerAssistEventClient : IDisposable
                 shortTypeName = typeName.Substring(0, typeName.IndexOf(", Version=", StringComparison.InvariantCultureIgnoreCase));
             }
 
-            var composedType = Type.GetType(shortTypeName);
+            var composedType = GetSupportedEventType(shortTypeName);
             if (composedType != null)
                 return composedType;
 
@@ -275,7 +275,7 @@ public class PowerAssistEventClient : IDisposable
 
         try
         {
-            var type = Type.GetType($"Ups.MonitoringClient.Eventing.Events.Events.{typeNameString}");
+            var type = GetSupportedEventType($"Ups.MonitoringClient.Eventing.Events.Events.{typeNameString}");
             if (type != null)
                 return type;
         }
@@ -285,6 +285,18 @@ public class PowerAssistEventClient : IDisposable
         }
 
         return null;
+    }
+
+    /// <summary>
+    /// A type named by a message resolves only to an event class of this library; no other assembly
+    /// is loaded and no other type is created from it.
+    /// </summary>
+    private static Type? GetSupportedEventType(string typeName)
+    {
+        var eventAssembly = typeof(PowerAssistBaseEvent).Assembly;
+        var type = Type.GetType(typeName,
+            assemblyName => assemblyName.Name == eventAssembly.GetName().Name ? eventAssembly : null, null);
+        return type != null && type.IsSubclassOf(typeof(PowerAssistBaseEvent)) ? type : null;
     }
 
     public void Dispose()
