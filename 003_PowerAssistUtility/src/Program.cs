@@ -7,7 +7,7 @@ namespace PowerAssistUtility
 {
     class Program
     {
-        static void Main(string[] args)
+        static int Main(string[] args)
         {
             // Falls back to an empty string when there is no entry assembly or no informational
             // version attribute, so the version text still builds.
@@ -41,8 +41,8 @@ namespace PowerAssistUtility
             });
 
             // Parsing, settings validation and command dispatch all happen inside Run; its exit
-            // code is not returned from Main.
-            commandApp.Run(args);
+            // code is the process's exit code.
+            return commandApp.Run(args);
         }
     }
 }

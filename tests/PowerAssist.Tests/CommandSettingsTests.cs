@@ -12,8 +12,9 @@ public class CommandSettingsTests
     [InlineData("The value for seconds must be greater than 0", "console", "-s", "0")]
     public void InvalidOptionsAreRefused(string error, params string[] args)
     {
-        var (_, output) = Utility.Run(args);
+        var (exitCode, output) = Utility.Run(args);
 
         Assert.Contains(error, output);
+        Assert.NotEqual(0, exitCode);
     }
 }

@@ -95,7 +95,9 @@ public class ConfigCommandTests
         }
 
         var exportFile = Path.GetTempFileName();
-        Assert.Contains("successfully exported", Utility.Run("config", exportFile, "--export").output);
+        var (exitCode, exported) = Utility.Run("config", exportFile, "--export");
+        Assert.Contains("successfully exported", exported);
+        Assert.Equal(0, exitCode);
         var yaml = File.ReadAllText(exportFile);
         Assert.Contains("# Shutdown trigger to use when UPS goes on battery", yaml);
         Assert.Contains("ConnectionType: FromSnmpServer", yaml);
@@ -145,10 +147,14 @@ public class ConfigCommandTests
     }
 
     [Fact]
-    public void AFileThatIsNotYamlIsReportedAsAParsingError()
+    public void AFileThatIsNotYamlIsReportedAsAParsingErrorAndFails()
     {
-        var output = Import("PowerAssistShutdownConditionsSection: [unclosed\n");
+        var file = Path.Combine(Directory.CreateTempSubdirectory().FullName, "settings [copy].yaml");
+        File.WriteAllText(file, "PowerAssistShutdownConditionsSection: [unclosed\n");
 
-        Assert.Contains("Error Parsing", output);
+        var (exitCode, output) = Utility.Run("config", file, "--import");
+
+        Assert.Contains("Error Parsing " + file, output);
+        Assert.Equal(1, exitCode);
     }
 }

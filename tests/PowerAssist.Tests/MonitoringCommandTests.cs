@@ -22,8 +22,9 @@ public class MonitoringCommandTests
     {
         using var server = ServeTwoUpses();
 
-        var (_, output) = Utility.Run("console");
+        var (exitCode, output) = Utility.Run("console");
 
+        Assert.Equal(0, exitCode);
         Assert.Contains("MonitoringDataCollectionTimestamp", output);
         Assert.Contains("\"ups-a\"", output);
         Assert.Contains("\"PST5-700\"", output);
@@ -78,5 +79,10 @@ public class MonitoringCommandTests
 
         Assert.Contains("Unable to append to", output);
         Assert.Equal("not json", File.ReadAllText(file));
+
+        // A JSON object is not a list; the error names the list type in square brackets.
+        File.WriteAllText(file, "{ }");
+        Assert.Contains("Unable to append to", Utility.Run("export", file, "--append").output);
+        Assert.Equal("{ }", File.ReadAllText(file));
     }
 }

@@ -11,9 +11,8 @@ namespace PowerAssistUtility.Commands.Commands
     {
         protected static void WriteValidationErrorMessage(string errorMessage)
         {
-            // The message goes into Spectre markup unescaped, so square brackets in it are read as
-            // markup.
-            AnsiConsole.Write(new Markup($"[bold red]Validation Failure[/] - [bold yellow]{errorMessage}[/]{Environment.NewLine}"));
+            // The message is escaped, so square brackets in it are printed and not read as markup.
+            AnsiConsole.Write(new Markup($"[bold red]Validation Failure[/] - [bold yellow]{Markup.Escape(errorMessage)}[/]{Environment.NewLine}"));
         }
         
         protected static void WriteParsingException(Exception e, string configurationFile)
@@ -21,8 +20,8 @@ namespace PowerAssistUtility.Commands.Commands
             // When there is an inner exception, the outer message leads the output and the inner
             // message supplies the detail.
             Markup outputMessage = e.InnerException == null
-                ? new Markup($"[bold red]Error Parsing {configurationFile}[/] - [bold yellow]{e.Message}[/]")
-                : new Markup($"[bold red]{e.Message} of {configurationFile}[/] - [bold yellow]{e.InnerException?.Message}[/]");
+                ? new Markup($"[bold red]Error Parsing {Markup.Escape(configurationFile)}[/] - [bold yellow]{Markup.Escape(e.Message)}[/]")
+                : new Markup($"[bold red]{Markup.Escape(e.Message)} of {Markup.Escape(configurationFile)}[/] - [bold yellow]{Markup.Escape(e.InnerException.Message)}[/]");
 
             AnsiConsole.Write(outputMessage);
         }

@@ -25,6 +25,7 @@ internal sealed class ConfigComand : CommandBase<ConfigSettings>
     public override async Task<int> ExecuteAsync(CommandContext context, ConfigSettings settings)
     {
         var configClient = new ConfigurationClient(false);
+        var succeeded = true;
 
         if (settings.Export == true)
         {
@@ -32,15 +33,14 @@ internal sealed class ConfigComand : CommandBase<ConfigSettings>
         }
         else
         {
-            await ImportConfigurationDataAsync(configClient, settings);
+            succeeded = await ImportConfigurationDataAsync(configClient, settings);
         }
 
-        // Returns 1 on every path, including a failed validation or a YAML parse error, so the
-        // exit code does not tell success from failure.
-        return 1;
+        // Returns 0 on success and 1 after a failed validation or a YAML parse error.
+        return succeeded ? 0 : 1;
     }
 
-    private static async Task ImportConfigurationDataAsync(ConfigurationClient configClient, ConfigSettings settings)
+    private static async Task<bool> ImportConfigurationDataAsync(ConfigurationClient configClient, ConfigSettings settings)
     {
         // The file is read outside the try block, so a missing or unreadable file escapes as an
         // I/O exception rather than going to WriteParsingException.
@@ -56,7 +56,7 @@ internal sealed class ConfigComand : CommandBase<ConfigSettings>
             // every rule passes.
             if (!ValidateConfiguration(readConfiguration, settings.ConfigurationFile!))
             {
-                return;
+                return false;
             }
 
             // Each nullable value is copied only when the YAML holds it, so a key left out keeps
@@ -128,10 +128,11 @@ internal sealed class ConfigComand : CommandBase<ConfigSettings>
                         .ShutdownDelayInSecondsIfRemotePowerAssistIsOffline.Value;
             }
 
-            // Unlike the fields above, ShutdownType is always overwritten, even when the YAML
-            // leaves it unset.
-            configClient.Configuration.Shutdown.ShutdownType =
-                readConfiguration.PowerAssistShutdownConditionsSection.ShutdownType;
+            if (readConfiguration.PowerAssistShutdownConditionsSection.ShutdownType.HasValue)
+            {
+                configClient.Configuration.Shutdown.ShutdownType =
+                    readConfiguration.PowerAssistShutdownConditionsSection.ShutdownType.Value;
+            }
 
             // Any connection type outside these four makes the import throw
             // ArgumentOutOfRangeException. That is not a YamlException, so it is not caught below
@@ -238,11 +239,13 @@ internal sealed class ConfigComand : CommandBase<ConfigSettings>
 
             AnsiConsole.Write(
                 new Panel("Configuration data was successfully imported from " +
-                          settings.ConfigurationFile).Border(BoxBorder.Rounded));
+                          Markup.Escape(settings.ConfigurationFile!)).Border(BoxBorder.Rounded));
+            return true;
         }
         catch (YamlException yamlException)
         {
             WriteParsingException(yamlException, settings.ConfigurationFile!);
+            return false;
         }
     }
 
@@ -406,7 +409,7 @@ internal sealed class ConfigComand : CommandBase<ConfigSettings>
             serializerBuilder.Build().Serialize(exportConfiguration));
 
         AnsiConsole.Write(
-            new Panel("Configuration data was successfully exported to " + settings.ConfigurationFile).Border(
+            new Panel("Configuration data was successfully exported to " + Markup.Escape(settings.ConfigurationFile!)).Border(
                 BoxBorder.Rounded));
     }
 }

@@ -20,7 +20,7 @@ internal sealed class ConsoleCommand : CommandBase<ConsoleSettings>
     {
         Export(context, settings);
 
-        return 1;
+        return 0;
     }
 
     /// <summary>

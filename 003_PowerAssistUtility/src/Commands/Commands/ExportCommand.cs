@@ -18,7 +18,7 @@ internal class ExportCommand : CommandBase<ExportSettings>
       .SpinnerStyle(Style.Parse("cyan bold"))
       .StartAsync(settings.Seconds == null ? $"Exporting..." : $"Exporting...Press CTL-C to stop", async ctx => await Export(context, settings));
 
-      return 1;
+      return 0;
    }
 
    private static async Task Export(CommandContext context, ExportSettings settings)
@@ -66,7 +66,7 @@ internal class ExportCommand : CommandBase<ExportSettings>
          if (settings.Seconds == null)
          {
             // This is shown after a single pass even when no data was received.
-            AnsiConsole.Write(new Panel($"Export to {settings.ExportFileName} completed").Border(BoxBorder.Rounded));
+            AnsiConsole.Write(new Panel($"Export to {Markup.Escape(settings.ExportFileName)} completed").Border(BoxBorder.Rounded));
             break;
          }
          // The wait is added after each read. For example, Seconds = 5 gives 5000 ms between the

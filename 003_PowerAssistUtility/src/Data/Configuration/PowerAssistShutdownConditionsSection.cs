@@ -10,7 +10,7 @@ namespace PowerAssistUtility.Data.Configuration
     public class PowerAssistShutdownConditionsSection
     {
         [YamlMember(Description = "Shutdown trigger to use when UPS goes on battery. Options: BatteryTimeRemaining, BatteryCapacity, AfterXMinutes, Immediately")]
-        public ShutdownType ShutdownType { get; set; }
+        public ShutdownType? ShutdownType { get; set; }
 
         /// <summary>
         /// The ranges given in these descriptions are not checked by this class.
