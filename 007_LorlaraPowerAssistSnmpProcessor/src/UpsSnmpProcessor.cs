@@ -144,7 +144,7 @@ namespace Lorlara.PowerAssist.SnmpProcessor
                 if (configItemToTest.SnmpVersion == SnmpUpsConfigItem.SnmpVersionTypes.V1)
                 {
                     rawUpsDataReceived = Messenger.Get(VersionCode.V1, new IPEndPoint(IPAddress.Parse(configItemToTest.HostName), configItemToTest.Port), new OctetString(UpsRsa.Decrypt(configItemToTest.V1V2Connection.PublicCommunityString)),
-                        _discoverableOids, 1000);
+                        _discoverableOids, snmpTimeoutMs);
                 }
                 else
                 {
@@ -197,6 +197,7 @@ namespace Lorlara.PowerAssist.SnmpProcessor
                 configuration.SnmpConnection.SnmpUpses.Where(ups => !string.IsNullOrWhiteSpace(ups.HostName)).ToList().ForEach(upsConfigItem =>
                 {
                     IList<Variable> upsVariablesList = new List<Variable>();
+                    presentAlarmCount = inputLineCount = outputLineCount = 0;
 
                     try
                     {
@@ -395,7 +396,7 @@ namespace Lorlara.PowerAssist.SnmpProcessor
         /// </summary>
         private bool IsAltariaManufactured(string manufacturer , string supportedSnmpUpsManufacturerString)
         {
-            List<string>? supportedManufactures = supportedSnmpUpsManufacturerString?.ToLower().Split(";").ToList();
+            List<string>? supportedManufactures = supportedSnmpUpsManufacturerString?.ToLower().Split(";", StringSplitOptions.RemoveEmptyEntries).ToList();
             string? lowerManufacturer = manufacturer?.ToLower();
             if (lowerManufacturer == null || supportedManufactures == null)
             {

@@ -31,9 +31,9 @@ internal class IntValueParser : ValueParserBase, IUpsSnmpValueParser
         {
             // An enum property needs the int boxed as that enum type, so a reading of 2 becomes
             // the enum member whose value is 2.
-            prop.Property.SetValue(deviceInfo.Status, (prop.Property.PropertyType.BaseType == typeof(Enum) ? Enum.ToObject(prop.Property.PropertyType, val) : val));
+            prop.Property.SetValue(deviceInfo.Status, (prop.Property.PropertyType.BaseType == typeof(Enum) ? Enum.ToObject(prop.Property.PropertyType, val) : Convert.ChangeType(val, Nullable.GetUnderlyingType(prop.Property.PropertyType) ?? prop.Property.PropertyType)));
             return;
         }
-        prop.Property.SetValue(deviceInfo, (prop.Property.PropertyType.BaseType == typeof(Enum) ? Enum.ToObject(prop.Property.PropertyType, val) : val));
+        prop.Property.SetValue(deviceInfo, (prop.Property.PropertyType.BaseType == typeof(Enum) ? Enum.ToObject(prop.Property.PropertyType, val) : Convert.ChangeType(val, Nullable.GetUnderlyingType(prop.Property.PropertyType) ?? prop.Property.PropertyType)));
     }
 }
