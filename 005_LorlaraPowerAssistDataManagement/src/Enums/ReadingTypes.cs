@@ -154,7 +154,7 @@ namespace Lorlara.PowerAssist.DataManagement.Database.Enums
         }
 
         /// <summary>
-        /// Battery, output and input voltages share the same unit key and Numeric type.
+        /// Battery, output and input voltages are Numeric; the battery's is DC, output and input are AC.
         /// </summary>
         public static readonly ReadingTypes BatteryVoltage = new BatteryVoltageType();
         private class BatteryVoltageType : ReadingTypes
@@ -174,7 +174,7 @@ namespace Lorlara.PowerAssist.DataManagement.Database.Enums
             {
             }
             public override string LocalizedKey => "Service.Output Voltage";
-            public override string UnitOfMeasureLabelKey => "Service.V DC";
+            public override string UnitOfMeasureLabelKey => "Service.V AC";
             public override DataTypes DataType => DataTypes.Numeric;
         }
 
@@ -189,7 +189,7 @@ namespace Lorlara.PowerAssist.DataManagement.Database.Enums
             {
             }
             public override string LocalizedKey => "Service.Input Voltage";
-            public override string UnitOfMeasureLabelKey => "Service.V DC";
+            public override string UnitOfMeasureLabelKey => "Service.V AC";
             public override DataTypes DataType => DataTypes.Numeric;
         }
 
