@@ -27,13 +27,14 @@ internal class IntValueParser : ValueParserBase, IUpsSnmpValueParser
         // The factory also routes short and enum properties here, so the value is always read as
         // int first and then fitted to the property type below.
         var val = (prop.OidAttribute.GetConverter<int>()?.Convert(snmpDataItem.Data.GetValue<int>()) ?? snmpDataItem.Data.GetValue<int>());
+        // An enum property needs the int boxed as that enum type, so a reading of 2 becomes
+        // the enum member whose value is 2.
+        var value = prop.Property.PropertyType.BaseType == typeof(Enum) ? Enum.ToObject(prop.Property.PropertyType, val) : Convert.ChangeType(val, Nullable.GetUnderlyingType(prop.Property.PropertyType) ?? prop.Property.PropertyType);
         if (statusProperty)
         {
-            // An enum property needs the int boxed as that enum type, so a reading of 2 becomes
-            // the enum member whose value is 2.
-            prop.Property.SetValue(deviceInfo.Status, (prop.Property.PropertyType.BaseType == typeof(Enum) ? Enum.ToObject(prop.Property.PropertyType, val) : Convert.ChangeType(val, Nullable.GetUnderlyingType(prop.Property.PropertyType) ?? prop.Property.PropertyType)));
+            prop.Property.SetValue(deviceInfo.Status, value);
             return;
         }
-        prop.Property.SetValue(deviceInfo, (prop.Property.PropertyType.BaseType == typeof(Enum) ? Enum.ToObject(prop.Property.PropertyType, val) : Convert.ChangeType(val, Nullable.GetUnderlyingType(prop.Property.PropertyType) ?? prop.Property.PropertyType)));
+        prop.Property.SetValue(deviceInfo, value);
     }
 }
