@@ -16,7 +16,7 @@ internal static class HidExample
     public static void Run(string reportsFile, Action<string, object?> print)
     {
         using var container = new ContainerConfiguration()
-            .WithAssemblies(new[] { typeof(GXTHidProcessor).Assembly, typeof(PSTidOverrideProcessor).Assembly })
+            .WithAssemblies(new[] { typeof(GXTHidProcessor).Assembly, typeof(PSTHidOverrideProcessor).Assembly })
             .CreateContainer();
         var device = TableHidDevice.FromFile(reportsFile);
         var information = new UpsDeviceInformation { ModelNumber = device.GetProductName(), UpsUniqueIdentifier = device.DevicePath };

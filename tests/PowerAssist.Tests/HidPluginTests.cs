@@ -14,13 +14,13 @@ namespace PowerAssist.Tests;
 public class HidPluginTests
 {
     private static readonly List<IUpsHidProcessor> Processors = new ContainerConfiguration()
-        .WithAssemblies(new[] { typeof(GXTHidProcessor).Assembly, typeof(PSTidOverrideProcessor).Assembly })
+        .WithAssemblies(new[] { typeof(GXTHidProcessor).Assembly, typeof(PSTHidOverrideProcessor).Assembly })
         .CreateContainer()
         .GetExports<IUpsHidProcessor>()
         .ToList();
 
     private static IUpsHidProcessor Gxt => Processors.OfType<GXTHidProcessor>().Single();
-    private static IUpsHidProcessor Pst => Processors.OfType<PSTidOverrideProcessor>().Single();
+    private static IUpsHidProcessor Pst => Processors.OfType<PSTHidOverrideProcessor>().Single();
 
     private static TableHidDevice Device(string productName, params string[] reports)
         => new(productName, 8, reports.Select(Convert.FromHexString).ToDictionary(r => r[0]));

@@ -6,7 +6,7 @@ using HidSharp;
 namespace Lorlara.PowerAssist.PSTHidOverrideProcessor;
 
 [Export(typeof(IUpsHidProcessor))]
-public class PSTidOverrideProcessor : IUpsHidProcessor
+public class PSTHidOverrideProcessor : IUpsHidProcessor
 {
     public void RefineUpsInformation(UpsDeviceInformation information, HidDevice device)
     {
