@@ -31,9 +31,7 @@ namespace PowerAssistUtility
                     .WithDescription("Exports all UPS Monitoring Data to a file and optionally, the console window")
                     .WithExample(new[] { "export", "<filename>", "--tee", "--append", "--seconds", "5" });
 
-                // The verb "config" maps to ConfigComand; the class name is used exactly as it is
-                // declared.
-                config.AddCommand<ConfigComand>("config")
+                config.AddCommand<ConfigCommand>("config")
                     .WithDescription("Imports or Exports the monitoring configuration settings")
                     .WithExample(new[] { "config", "<configfile>", "--export", "--import", "--publiccommunitystring1", "communitystring1", 
                         "--publiccommunitystring2", "communitystring2", "--authenticationsecret1", "authenticationsecret1", "--authenticationsecret2", "authenticationsecret2",

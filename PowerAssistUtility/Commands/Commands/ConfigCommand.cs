@@ -16,7 +16,7 @@ namespace PowerAssistUtility.Commands.Commands;
 /// via YAML configuration file.
 /// </summary>
 // ReSharper disable once ClassNeverInstantiated.Global
-internal sealed class ConfigComand : CommandBase<ConfigSettings>
+internal sealed class ConfigCommand : CommandBase<ConfigSettings>
 {
     /// <summary>
     /// Chooses between export and import from the Export flag. Import is the default when the flag
