@@ -76,7 +76,7 @@ namespace Lorlara.PowerAssist.SnmpProcessor
             new Variable(new ObjectIdentifier(_manufacturerOid))
         };
 
-        #endregion Private Members
+        #endregion Fields
 
         #region Properties
 
@@ -98,7 +98,7 @@ namespace Lorlara.PowerAssist.SnmpProcessor
                 var upsStatusReflectionType = ReflectionCache.Instance.GetReflectionType<UpsStatus>();
                 BuildOidPropertyCollection(upsStatusReflectionType, oidPropertyList);
 
-                _upsStatusPropertyLookup = oidPropertyList.ToLookup(oid => oid.Oid, oid1 => oid1);
+                _upsStatusPropertyLookup = oidPropertyList.ToLookup(oid => oid.Oid);
 
                 return _upsStatusPropertyLookup;
             }
@@ -121,7 +121,7 @@ namespace Lorlara.PowerAssist.SnmpProcessor
                 var upsDeviceReflectionType = ReflectionCache.Instance.GetReflectionType<UpsDeviceInformation>();
                 _ = ReflectionCache.Instance.GetReflectionType<UpsStatus>();
                 BuildOidPropertyCollection(upsDeviceReflectionType, oidPropertyList);
-                _upsDevicePropertyLookup = oidPropertyList.ToLookup(oid => oid.Oid, oid1 => oid1);
+                _upsDevicePropertyLookup = oidPropertyList.ToLookup(oid => oid.Oid);
 
                 return _upsDevicePropertyLookup;
             }
@@ -153,9 +153,8 @@ namespace Lorlara.PowerAssist.SnmpProcessor
 
                 // Only the first variable decides the result, so a unit that returns a serial
                 // number and manufacturer but no model number counts as failed.
-                bool result = (rawUpsDataReceived.Count > 0 && rawUpsDataReceived[0].Data.TypeCode != SnmpType.NoSuchObject
-                && rawUpsDataReceived[0].Data.TypeCode != SnmpType.NoSuchInstance && rawUpsDataReceived[0].Data.TypeCode != SnmpType.Null);
-                return result;
+                return rawUpsDataReceived.Count > 0 && rawUpsDataReceived[0].Data.TypeCode != SnmpType.NoSuchObject
+                && rawUpsDataReceived[0].Data.TypeCode != SnmpType.NoSuchInstance && rawUpsDataReceived[0].Data.TypeCode != SnmpType.Null;
             }
             catch (Exception ex)
             {
@@ -184,7 +183,7 @@ namespace Lorlara.PowerAssist.SnmpProcessor
                 allSnmpVariables.Add(new Variable(new ObjectIdentifier(_outputNumLines)));
 
                 int upsDiscoveredOrderIdx = 1;
-                var alarmsPresentObjectIndentifer = new ObjectIdentifier(_upsAlarmsPresent);
+                var alarmsPresentObjectIdentifier = new ObjectIdentifier(_upsAlarmsPresent);
                 uint presentAlarmCount = 0;
 
                 ObjectIdentifier inputLineCountObjectIdentifier = new ObjectIdentifier(_inputNumLines);
@@ -223,15 +222,13 @@ namespace Lorlara.PowerAssist.SnmpProcessor
                     // The order index advances for every polled host, including ones later dropped
                     // for manufacturer. For example, if the second of three hosts is unsupported,
                     // the result holds indexes 1 and 3.
-                    var deviceInfo = new UpsDeviceInformation { UpsUniqueIdentifier = upsConfigItem.HostName, UpsDiscoveredOrderIdx = upsDiscoveredOrderIdx++ };
+                    var upsDevice = new UpsDeviceInformation { UpsUniqueIdentifier = upsConfigItem.HostName, UpsDiscoveredOrderIdx = upsDiscoveredOrderIdx++ };
 
-                    deviceInfo.UpsNotCommunicating = upsVariablesList.Count == 0;
+                    upsDevice.UpsNotCommunicating = upsVariablesList.Count == 0;
                     // "Unknown" is shown only for silent units. Communicating units start with an
                     // empty model, which the parsed value is expected to overwrite.
-                    deviceInfo.ModelNumber = deviceInfo.UpsNotCommunicating ? LocalizerHelper.GetLocalizedString("Service.Unknown") : string.Empty;
-                    deviceInfo.ConnectionTypeId = 3;
-
-                    var upsDevice = deviceInfo;
+                    upsDevice.ModelNumber = upsDevice.UpsNotCommunicating ? LocalizerHelper.GetLocalizedString("Service.Unknown") : string.Empty;
+                    upsDevice.ConnectionTypeId = 3;
 
                     // No communication so skip this device
                     if (upsDevice.UpsNotCommunicating)
@@ -249,7 +246,7 @@ namespace Lorlara.PowerAssist.SnmpProcessor
                         {
                             // The three counters are held back from SetValue. They have no
                             // property mapping and are only used to size the follow-up requests.
-                            if (upsVariable.Id == alarmsPresentObjectIndentifer)
+                            if (upsVariable.Id == alarmsPresentObjectIdentifier)
                             {
                                 presentAlarmCount = upsVariable.Data.GetValue<uint>();
                             }
@@ -396,13 +393,13 @@ namespace Lorlara.PowerAssist.SnmpProcessor
         /// </summary>
         private bool IsAltariaManufactured(string manufacturer , string supportedSnmpUpsManufacturerString)
         {
-            List<string>? supportedManufactures = supportedSnmpUpsManufacturerString?.ToLower().Split(";", StringSplitOptions.RemoveEmptyEntries).ToList();
+            List<string>? supportedManufacturers = supportedSnmpUpsManufacturerString?.ToLower().Split(";", StringSplitOptions.RemoveEmptyEntries).ToList();
             string? lowerManufacturer = manufacturer?.ToLower();
-            if (lowerManufacturer == null || supportedManufactures == null)
+            if (lowerManufacturer == null || supportedManufacturers == null)
             {
                 return false;
             }
-            return supportedManufactures.Any(m => lowerManufacturer.Contains(m));
+            return supportedManufacturers.Any(m => lowerManufacturer.Contains(m));
 
         }
 
@@ -412,7 +409,7 @@ namespace Lorlara.PowerAssist.SnmpProcessor
         /// </summary>
         private void ProcessInputOutputLines(SnmpUpsConfigItem upsConfigItem, UpsDeviceInformation upsDevice, uint inputLineCount, uint outputLineCount, int snmpTimeoutMilliseconds)
         {
-            List<Variable> inputVariables = new();
+            List<Variable> lineVariables = new();
             List<ObjectIdentifier> inputobjIdentifiers = new();
             List<ObjectIdentifier> outputobjIdentifiers = new();
 
@@ -425,7 +422,7 @@ namespace Lorlara.PowerAssist.SnmpProcessor
                 {
                     ObjectIdentifier currObjIdentifier = new($".1.3.6.1.2.1.33.1.3.3.1.3.{i + 1}");
                     inputobjIdentifiers.Add(currObjIdentifier);
-                    inputVariables.Add(new Variable(currObjIdentifier));
+                    lineVariables.Add(new Variable(currObjIdentifier));
                 }
             }
             // output lines - first one is 1
@@ -437,18 +434,18 @@ namespace Lorlara.PowerAssist.SnmpProcessor
                     outputobjIdentifiers.Add(currObjIdentifier);
                     // Output identifiers go into the same request list as the input ones. The two
                     // identifier lists below are what keep them apart in the reply.
-                    inputVariables.Add(new Variable(currObjIdentifier));
+                    lineVariables.Add(new Variable(currObjIdentifier));
                 }
             }
 
             IList<Variable> snmpResponses;
             if (upsConfigItem.SnmpVersion == SnmpUpsConfigItem.SnmpVersionTypes.V1)
             {
-                snmpResponses = Messenger.Get(VersionCode.V1, new IPEndPoint(IPAddress.Parse(upsConfigItem.HostName), upsConfigItem.Port), new OctetString(UpsRsa.Decrypt(upsConfigItem.V1V2Connection.PublicCommunityString)), inputVariables, snmpTimeoutMilliseconds);
+                snmpResponses = Messenger.Get(VersionCode.V1, new IPEndPoint(IPAddress.Parse(upsConfigItem.HostName), upsConfigItem.Port), new OctetString(UpsRsa.Decrypt(upsConfigItem.V1V2Connection.PublicCommunityString)), lineVariables, snmpTimeoutMilliseconds);
             }
             else
             {
-                snmpResponses = GetSnmpDataV3(upsConfigItem.HostName, upsConfigItem, inputVariables, snmpTimeoutMilliseconds, true);
+                snmpResponses = GetSnmpDataV3(upsConfigItem.HostName, upsConfigItem, lineVariables, snmpTimeoutMilliseconds, true);
             }
 
             foreach (var upsDataResult in snmpResponses)
@@ -517,7 +514,7 @@ namespace Lorlara.PowerAssist.SnmpProcessor
             // Only exactly 100 percent counts as fully charged; a reading of 99 does not.
             upsDevice.Status.FullyCharged = upsDevice.Status.RemainingCapacityInPercent == 100;
 
-            upsDevice.Status.IsAcPresent = upsDevice.Status.OutputSource == UpsStatus.OutputSourceTypes.Normal || upsDevice.Status.OutputSource == UpsStatus.OutputSourceTypes.Eco || upsDevice.Status.OutputSource == UpsStatus.OutputSourceTypes.Bypass ? true : false;
+            upsDevice.Status.IsAcPresent = upsDevice.Status.OutputSource == UpsStatus.OutputSourceTypes.Normal || upsDevice.Status.OutputSource == UpsStatus.OutputSourceTypes.Eco || upsDevice.Status.OutputSource == UpsStatus.OutputSourceTypes.Bypass;
             // By calling singular property after all have been queried, this determines if the battery is charging
             upsDevice.Status.IsCharging = !upsDevice.Status.FullyCharged.GetValueOrDefault(false) && upsDevice.Status.OutputSource == UpsStatus.OutputSourceTypes.Normal;
             upsDevice.Status.IsDischarging = upsDevice.Status.OutputSource == UpsStatus.OutputSourceTypes.OnBattery;
