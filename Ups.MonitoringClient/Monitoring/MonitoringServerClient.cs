@@ -32,8 +32,7 @@ public class MonitoringServerClient : IDisposable
             throw new Exception("Master Server EPA has not been specified");
         }
 
-        var baseAddress = $"https://{monitoringServerIp}:{monitoringServerPort}";
-        _baseAddress = new Uri(baseAddress);
+        _baseAddress = new Uri($"https://{monitoringServerIp}:{monitoringServerPort}");
     }
 
     public async Task<MonitoringClientResponse<List<UpsDeviceInformation>>> UpsDeviceInformationAsync()
@@ -176,7 +175,7 @@ public class MonitoringServerClient : IDisposable
                 return _restClient;
             }
 
-            var options = new HttpClient(new HttpClientHandler
+            var httpClient = new HttpClient(new HttpClientHandler
             {
                 ServerCertificateCustomValidationCallback = (_, _, _, _) => true,
             })
@@ -185,7 +184,7 @@ public class MonitoringServerClient : IDisposable
                 Timeout = TimeSpan.FromSeconds(_overrideTimeoutSeconds),
             };
 
-            _restClient = new RestClient(options, true);
+            _restClient = new RestClient(httpClient, true);
 
             return _restClient;
         }

@@ -45,7 +45,7 @@ public class WirelessServerClient : IDisposable
         try
         {
             var response = await CallWirelessServiceAsync<UpsDeviceInformation>(Resource_UpsDeviceInformation);
-            if (response.Error?.ErrorCode == 503)
+            if (response.Error?.ErrorCode == (int)HttpStatusCode.ServiceUnavailable)
             {
                 MessageLogger?.Invoke($"REST call to get UPS Data received a 503 Service Unavailable.  Setting the time to resolve this issue");
                 await SetDateTime();
@@ -226,9 +226,9 @@ public class WirelessServerClient : IDisposable
                 await _connectionSemaphoreSlim.WaitAsync();
                 try
                 {
-                    var sw = DateTime.Now;
+                    var startTime = DateTime.Now;
                     response = await RestClient.ExecuteAsync<T>(restRequest);
-                    var elapsedMs = (DateTime.Now - sw).TotalMilliseconds;
+                    var elapsedMs = (DateTime.Now - startTime).TotalMilliseconds;
                     var errorDetails = !response.IsSuccessful ? $", Error={response.ErrorMessage ?? response.ErrorException?.ToString()}, Content={response.Content}" : string.Empty;
                     MessageLogger?.Invoke($"{guid}   REST call to {this._baseAddress}{restRequest.Resource} : IsSuccessful={response.IsSuccessful}, elapsed MS={elapsedMs:N0}, internalRetryCount={retryCount}{errorDetails}");
                 }
@@ -309,14 +309,14 @@ public class WirelessServerClient : IDisposable
                 };
                 httpClient = new HttpClient(httpHandler)
                 {
-                    Timeout = TimeSpan.FromMilliseconds(TimeSpan.FromMinutes(10).TotalMilliseconds) // Long timeout since the file to update could be large
+                    Timeout = TimeSpan.FromMinutes(10) // Long timeout since the file to update could be large
                 };
                 var startTime = DateTime.Now;
                 var response = await httpClient.PostAsync($"{_baseAddress}{resource}", multipartFormDataContent);
                 var elapsedMs = (DateTime.Now - startTime).TotalMilliseconds;
-                var content2 = await response.Content.ReadAsStringAsync();
+                var responseContent = await response.Content.ReadAsStringAsync();
                 MessageLogger?.Invoke($"REST call to {this._baseAddress}{resource} : IsSuccessful={response.IsSuccessStatusCode} ({response.StatusCode}), elapsed MS={elapsedMs:N0}");
-                return new MonitoringClientResponse<bool>(response.IsSuccessStatusCode, response.IsSuccessStatusCode ? null : new PowerAssistError((int)response.StatusCode, content2, $"Failed to call {resource}"), response.IsSuccessStatusCode);
+                return new MonitoringClientResponse<bool>(response.IsSuccessStatusCode, response.IsSuccessStatusCode ? null : new PowerAssistError((int)response.StatusCode, responseContent, $"Failed to call {resource}"), response.IsSuccessStatusCode);
             }
             finally
             {

@@ -182,7 +182,7 @@ public class PowerAssistEventClient : IDisposable
             if (eventType == null)
                 return Task.CompletedTask;
 
-            dynamic eventObject = Convert.ChangeType(JsonSerializer.Deserialize(payload, eventType), eventType);
+            dynamic eventObject = JsonSerializer.Deserialize(payload, eventType);
 
             switch (eventType.Name)
             {
