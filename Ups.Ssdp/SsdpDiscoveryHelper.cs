@@ -37,7 +37,7 @@ namespace Ups.Ssdp
                 .ToList();
 
             var tasks = hostIpAddresses
-                .Select(SearchForDevicesWindowsByIpAddress)
+                .Select(SearchForDevicesByIpAddress)
                 .ToList();
 
             // WhenAll rethrows if any per-address search fails with an exception not caught below,
@@ -51,7 +51,7 @@ namespace Ups.Ssdp
                 .ToList();
         }
 
-        private static async Task<List<string>> SearchForDevicesWindowsByIpAddress(string ipAddress)
+        private static async Task<List<string>> SearchForDevicesByIpAddress(string ipAddress)
         {
             try
             {
