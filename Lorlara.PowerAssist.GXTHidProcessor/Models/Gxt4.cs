@@ -23,8 +23,7 @@ public class Gxt4
         var maxInputBufferSize = device.GetMaxFeatureReportLength();
 
         // One stream serves every report read and is disposed after the last one.
-        var stream = device.Open();
-        using (stream)
+        using (var stream = device.Open())
         {
             GetGxtInputVoltage(stream, maxInputBufferSize, information.Status);
             GetGxtOutputVoltage(stream, maxInputBufferSize, information.Status);

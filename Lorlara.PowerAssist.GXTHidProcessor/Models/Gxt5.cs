@@ -17,8 +17,7 @@ public static class Gxt5
     {
         var maxInputBufferSize = device.GetMaxFeatureReportLength();
 
-        var stream = device.Open();
-        using (stream)
+        using (var stream = device.Open())
         {
             GetStatusReport8(stream, maxInputBufferSize, information.Status);
             GetGxtBatteryVoltage(stream, maxInputBufferSize, information.Status);
@@ -107,7 +106,7 @@ public static class Gxt5
         // 6 - Effective - An overload, short, The battery voltage is too low, or the inverter is turned off, and The electrical outlet cannot supply the power to the load.
         // 7 - Standby - The UPS is turned off and the shunt trip unit is installed.
         // 8 - Download - Start the software from the address (mobile phone or TV PC) and update it immediately.
-        status.OutputSource = (UpsStatus.OutputSourceTypes)(int)(BitConverter.ToInt16(buffer, 1));
+        status.OutputSource = (UpsStatus.OutputSourceTypes)BitConverter.ToInt16(buffer, 1);
     }
 
     public static void GetGxtBatteryVoltage(HidStream stream, int maxInputBufferSize, UpsStatus status)
@@ -151,7 +150,7 @@ public static class Gxt5
         }
         status.RemainingCapacityInPercent = buffer[1];
         // Runtime arrives in minutes; 12 becomes 720 seconds.
-        status.RunTimeToEmptyInSeconds = (BitConverter.ToInt16(buffer, 2)) * 60;
+        status.RunTimeToEmptyInSeconds = BitConverter.ToInt16(buffer, 2) * 60;
     }
 
     public static void GetGxtPercentLoad(HidStream stream, int maxInputBufferSize, UpsStatus status)
